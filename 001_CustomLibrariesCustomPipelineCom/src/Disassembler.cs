@@ -1,0 +1,207 @@
+namespace CustomLibraries.CustomPipelineComponent
+{
+    using System;
+	using System.Text;
+	using System.Data;
+    using System.Diagnostics;
+    using System.IO;
+    using System.Collections;
+    using System.Runtime.InteropServices;
+	using System.ComponentModel;
+    using Microsoft.BizTalk.Message.Interop;
+	using Microsoft.BizTalk.Component.Interop;
+	
+	/// <summary>
+	/// Disassembler registered with two component categories; its COM class id below is also used
+	/// by Assembler.
+	/// </summary>
+	[ComponentCategory("9d0e4100-4cce-4536-83fa-4a5040674ad6")]
+	[ComponentCategory("9d0e4105-4cce-4536-83fa-4a5040674ad6")]
+    [System.Runtime.InteropServices.Guid("25984614-BCFD-4c47-82FC-4A2300B76438")]
+
+    public class Disassembler :IBaseComponent,IPersistPropertyBag,IComponentUI,IDisassemblerComponent
+    {
+        
+        IBaseMessagePart msgPart = null;
+        System.Collections.Queue qOutputMsgs = new System.Collections.Queue();
+        private String textProperty = String.Empty;
+
+        #region IBaseComponent Members
+
+        public string Description
+        {
+            get
+            {
+                throw new Exception("The method or operation is not implemented.");
+            }
+        }
+        public string Name
+        {
+            get
+            {
+                throw new Exception("The method or operation is not implemented.");
+            }
+        }
+        public string Version
+        {
+            get
+            {
+                throw new Exception("The method or operation is not implemented.");
+            }
+        }
+        #endregion
+
+        #region IPersistPropertyBag Members
+        public void GetClassID(out Guid classID)
+        {
+            throw new Exception("The method or operation is not implemented.");
+
+        }
+
+        public void InitNew()
+        {
+            throw new Exception("The method or operation is not implemented.");
+        }
+
+        /// <summary>
+        /// A property absent from the bag leaves textProperty at its empty default.
+        /// </summary>
+        public void Load(IPropertyBag propertyBag, int errorLog)
+        {
+            object val = this.ReadPropertyBag(propertyBag, "TextProperty");
+            if ((val != null))
+            {
+                this.textProperty = ((string)(val));
+            }
+        }
+        #endregion
+
+        #region IPersistPropertyBag members
+        /// <summary>
+        /// Saves under "Namespace" while Load reads "TextProperty", so the value does not
+        /// round-trip.
+        /// </summary>
+        public void Save(IPropertyBag propertyBag, bool clearDirty, bool saveAllProperties)
+        {
+            object val = ((object)(this.textProperty));
+            propertyBag.Write("Namespace", ref val);
+        }
+
+        #endregion
+
+        #region IComponentUI members
+        public IntPtr Icon
+        {
+            get
+            {
+                throw new Exception("The method or operation is not implemented.");
+            }
+        }
+
+        public IEnumerator Validate(object projectSystem)
+        {
+            throw new Exception("The method or operation is not implemented.");
+        }
+
+        #endregion
+
+        #region IComponent members
+        /// <summary>
+        /// Produces exactly one output message per call: the input message with an empty body and
+        /// two promoted context properties, queued for GetNext.
+        /// </summary>
+        public void Disassemble(IPipelineContext pContext, IBaseMessage pInMsg)
+        {
+            Trace.WriteLine("Pipeline Disassemble Stage Enter");
+            msgPart = pInMsg.BodyPart;
+            // BodyPart is dereferenced before any null check, so a message with no body throws
+            // here.
+            Stream originalDataStream = pInMsg.BodyPart.GetOriginalDataStream();
+            try
+            {
+                if (msgPart != null)
+                {
+                    if (originalDataStream != null)
+                    {
+                        string strInput = String.Empty;
+                        byte[] byteArray = ConvertToByteArray(strInput);
+                        // Unlike Decoder, the original stream is never read before being replaced.
+                        originalDataStream = new MemoryStream(byteArray);
+                    }
+                }
+
+            }
+
+            catch (Exception e)
+            {
+                Trace.WriteLine("Pipeline Disassemble Stage Exception");
+                throw;
+            }
+
+            // A null original stream reaches this Seek unchanged and throws.
+            originalDataStream.Seek(0, SeekOrigin.Begin);
+            msgPart.Data = originalDataStream;
+            IBaseMessage outMsg = pInMsg;
+            outMsg.BodyPart.Data = originalDataStream;
+            // Promotion uses the namespace literal "NameSpace" and fixed placeholder values, not
+            // anything derived from the message.
+            outMsg.Context.Promote("MessageType", "NameSpace", "Namespace#Root");
+            outMsg.Context.Promote("SchemaStrongName", "NameSpace", "SchemaAssebly full name");
+
+            // The queue persists across calls, so messages from several Disassemble calls are
+            // returned in arrival order.
+            qOutputMsgs.Enqueue(outMsg);
+            Trace.WriteLine("Pipeline Disassemble Stage Exit");
+        }
+
+
+        /// <summary>
+        /// Returns queued messages one at a time; null tells the caller there are no more.
+        /// </summary>
+        public IBaseMessage GetNext(IPipelineContext pContext)
+        {
+            if (qOutputMsgs.Count > 0)
+            {
+                IBaseMessage outMsg = (IBaseMessage)qOutputMsgs.Dequeue();
+                return outMsg;
+            }
+            else
+                return null;
+        }
+        #endregion
+
+        #region Utility Functions
+        private byte[] ConvertToByteArray(string strInput)
+        {
+            return UTF8Encoding.ASCII.GetBytes(strInput);
+        }
+        private string ConvertToString(System.IO.Stream inStream)
+        {
+            byte[] byt = new byte[inStream.Length];
+            inStream.Read(byt, 0, (int)inStream.Length);
+            return UTF8Encoding.ASCII.GetString(byt);
+        }
+        /// <summary>
+        /// A missing property returns null; any other read failure becomes an ApplicationException
+        /// with the original message text only.
+        /// </summary>
+        private object ReadPropertyBag(IPropertyBag propertyBag, string propName)
+        {
+            object val = null;
+            try
+            {
+                propertyBag.Read(propName, out val, 0);
+            }
+            catch (ArgumentException)
+            {
+                return val;
+            }
+            catch (Exception e)
+            {
+                throw new System.ApplicationException(e.Message);
+            }
+            return val;
+        }
+        #endregion
+    }
+}

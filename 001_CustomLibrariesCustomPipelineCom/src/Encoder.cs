@@ -1,0 +1,139 @@
+namespace CustomLibraries.CustomPipelineComponent
+{
+	using System;
+	using System.Text;
+	using System.IO;
+	using System.Collections;
+	using System.Runtime.InteropServices;
+	using System.ComponentModel;
+	using Microsoft.BizTalk.Message.Interop;
+	using Microsoft.BizTalk.Component.Interop;
+	
+	/// <summary>
+	/// Encoder registered with two component categories; the GUID below is its COM class id.
+	/// </summary>
+	[ComponentCategory("9d0e4100-4cce-4536-83fa-4a5040674ad6")]
+	[ComponentCategory("9d0e4108-4cce-4536-83fa-4a5040674ad6")]
+    [System.Runtime.InteropServices.Guid("25984614-BCFD-4c47-82FC-4A2300B76411")]
+	
+	public class Encoder:IBaseComponent,IPersistPropertyBag,IComponentUI,Microsoft.BizTalk.Component.Interop.IComponent
+	{
+		//Message Part
+		IBaseMessagePart msgPart = null;
+        /// <summary>
+        /// Declared but never used by this component.
+        /// </summary>
+        System.Collections.Queue qOutputMsgs = new System.Collections.Queue();
+
+		#region IBaseComponent Members
+
+		public string Description
+		{
+			get
+			{
+				throw new Exception("The method or operation is not implemented.");
+			}
+		}
+		public string Name
+		{
+			get
+			{
+				throw new Exception("The method or operation is not implemented.");
+			}
+		}
+		public string Version
+		{
+			get
+			{
+				throw new Exception("The method or operation is not implemented.");
+			}
+		}
+		#endregion
+
+		#region IPersistPropertyBag Members
+
+		public void GetClassID(out Guid classID)
+		{
+			throw new Exception("The method or operation is not implemented.");
+		
+		}
+
+		public void InitNew()
+		{
+			throw new Exception("The method or operation is not implemented.");
+		
+		}
+
+		/// <summary>
+		/// Throws unconditionally, so loading any saved configuration for this component fails.
+		/// </summary>
+		public void Load(IPropertyBag propertyBag, int errorLog)
+		{
+			throw new Exception("The method or operation is not implemented.");
+		}
+		#endregion
+
+		#region IPersistPropertyBag members
+		public void Save(IPropertyBag propertyBag, bool clearDirty, bool saveAllProperties)
+		{
+			throw new Exception("The method or operation is not implemented.");
+		}
+
+		#endregion
+
+		#region IComponentUI members
+		public IntPtr Icon
+		{
+			get
+			{
+				throw new Exception("The method or operation is not implemented.");
+			}
+		}
+
+		public IEnumerator Validate(object projectSystem)
+		{
+			throw new Exception("The method or operation is not implemented.");
+		}
+
+		#endregion
+
+		#region IComponent members
+		/// <summary>
+		/// Replaces the body with a zero-length stream when both the body part and its original
+		/// stream exist.
+		/// </summary>
+		public IBaseMessage Execute(IPipelineContext pContext, IBaseMessage pInMsg)
+		{
+			msgPart = pInMsg.BodyPart;
+			// BodyPart is dereferenced here, so a message without a body throws before the null
+			// check.
+			Stream originalDataStream = pInMsg.BodyPart.GetOriginalDataStream();
+			try
+			{
+				if (msgPart != null)
+				{
+					if (originalDataStream != null)
+					{
+						byte[] byt = new byte[0];
+						originalDataStream = new MemoryStream(byt);
+					}
+				}
+
+			}
+
+			catch (Exception e)
+			{
+				throw;
+			}
+
+			// A null original stream reaches this Seek unchanged and throws.
+			originalDataStream.Seek(0, SeekOrigin.Begin);
+			msgPart.Data = originalDataStream;
+			IBaseMessage outMsg = pInMsg;
+			outMsg.BodyPart.Data = originalDataStream;
+
+			return outMsg;
+		}
+		#endregion
+	}
+}
