@@ -35,21 +35,21 @@ namespace CustomLibraries.CustomPipelineComponent
         {
             get
             {
-                throw new Exception("The method or operation is not implemented.");
+                return "TestDecoder";
             }
         }
         public string Name
         {
             get
             {
-                throw new Exception("The method or operation is not implemented.");
+                return "Test Decoder";
             }
         }
         public string Version
         {
             get
             {
-                throw new Exception("The method or operation is not implemented.");
+                return "1.0.0.0";
             }
         }
         #endregion
@@ -57,13 +57,12 @@ namespace CustomLibraries.CustomPipelineComponent
         #region IPersistPropertyBag Members
         public void GetClassID(out Guid classID)
         {
-            throw new Exception("The method or operation is not implemented.");
+            classID = new Guid("25984614-BCFD-4c47-82FC-4A2300B76410");
 
         }
 
         public void InitNew()
         {
-            throw new Exception("The method or operation is not implemented.");
 
         }
 
@@ -87,13 +86,13 @@ namespace CustomLibraries.CustomPipelineComponent
         {
             get
             {
-                throw new Exception("The method or operation is not implemented.");
+                return System.IntPtr.Zero;
             }
         }
 
         public IEnumerator Validate(object projectSystem)
         {
-            throw new Exception("The method or operation is not implemented.");
+            return null;
         }
 
         #endregion

@@ -32,21 +32,21 @@ namespace CustomLibraries.CustomPipelineComponent
         {
             get
             {
-                throw new Exception("The method or operation is not implemented.");
+                return "TestDisassembler";
             }
         }
         public string Name
         {
             get
             {
-                throw new Exception("The method or operation is not implemented.");
+                return "Test Disassembler";
             }
         }
         public string Version
         {
             get
             {
-                throw new Exception("The method or operation is not implemented.");
+                return "1.0.0.0";
             }
         }
         #endregion
@@ -54,13 +54,12 @@ namespace CustomLibraries.CustomPipelineComponent
         #region IPersistPropertyBag Members
         public void GetClassID(out Guid classID)
         {
-            throw new Exception("The method or operation is not implemented.");
+            classID = new Guid("25984614-BCFD-4c47-82FC-4A2300B76438");
 
         }
 
         public void InitNew()
         {
-            throw new Exception("The method or operation is not implemented.");
         }
 
         /// <summary>
@@ -94,13 +93,13 @@ namespace CustomLibraries.CustomPipelineComponent
         {
             get
             {
-                throw new Exception("The method or operation is not implemented.");
+                return System.IntPtr.Zero;
             }
         }
 
         public IEnumerator Validate(object projectSystem)
         {
-            throw new Exception("The method or operation is not implemented.");
+            return null;
         }
 
         #endregion

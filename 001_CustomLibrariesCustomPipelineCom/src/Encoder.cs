@@ -31,21 +31,21 @@ namespace CustomLibraries.CustomPipelineComponent
 		{
 			get
 			{
-				throw new Exception("The method or operation is not implemented.");
+				return "TestEncoder";
 			}
 		}
 		public string Name
 		{
 			get
 			{
-				throw new Exception("The method or operation is not implemented.");
+				return "Test Encoder";
 			}
 		}
 		public string Version
 		{
 			get
 			{
-				throw new Exception("The method or operation is not implemented.");
+				return "1.0.0.0";
 			}
 		}
 		#endregion
@@ -54,29 +54,23 @@ namespace CustomLibraries.CustomPipelineComponent
 
 		public void GetClassID(out Guid classID)
 		{
-			throw new Exception("The method or operation is not implemented.");
+			classID = new Guid("25984614-BCFD-4c47-82FC-4A2300B76411");
 		
 		}
 
 		public void InitNew()
 		{
-			throw new Exception("The method or operation is not implemented.");
 		
 		}
 
-		/// <summary>
-		/// Throws unconditionally, so loading any saved configuration for this component fails.
-		/// </summary>
 		public void Load(IPropertyBag propertyBag, int errorLog)
 		{
-			throw new Exception("The method or operation is not implemented.");
 		}
 		#endregion
 
 		#region IPersistPropertyBag members
 		public void Save(IPropertyBag propertyBag, bool clearDirty, bool saveAllProperties)
 		{
-			throw new Exception("The method or operation is not implemented.");
 		}
 
 		#endregion
@@ -86,13 +80,13 @@ namespace CustomLibraries.CustomPipelineComponent
 		{
 			get
 			{
-				throw new Exception("The method or operation is not implemented.");
+				return System.IntPtr.Zero;
 			}
 		}
 
 		public IEnumerator Validate(object projectSystem)
 		{
-			throw new Exception("The method or operation is not implemented.");
+			return null;
 		}
 
 		#endregion

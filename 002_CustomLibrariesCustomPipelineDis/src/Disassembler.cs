@@ -138,15 +138,15 @@ namespace CustomLibraries.CustomPipelineDisassembler
         #endregion
 
         #region IBasic Component and Persistence implementation
-        public string Description { get{ throw new Exception("The method or operation is not implemented.");}}
-        public string Name       {get{throw new Exception("The method or operation is not implemented.");}}
-        public string Version   {get{throw new Exception("The method or operation is not implemented.");}}
-        public void GetClassID(out Guid classID){throw new Exception("The method or operation is not implemented.");}
-        public void InitNew(){throw new Exception("The method or operation is not implemented.");}
-        public void Load(IPropertyBag propertyBag,int errorLog){throw new Exception("The method or operation is not implemented.");}
-        public void Save(IPropertyBag propertyBag,bool clearDirty,bool saveAllProperties){throw new Exception("The method or operation is not implemented.");}
-        public IntPtr Icon {get{throw new Exception("The method or operation is not implemented.");}}
-        public System.Collections.IEnumerator Validate(object projectSystem) {throw new Exception("The method or operation is not implemented.");}
+        public string Description { get{ return "TestDisassembler";}}
+        public string Name       {get{return "Test Disassembler";}}
+        public string Version   {get{return "1.0.0.0";}}
+        public void GetClassID(out Guid classID){classID = new Guid("25984614-BCFD-4c47-82FC-4A2300B76438");}
+        public void InitNew(){}
+        public void Load(IPropertyBag propertyBag,int errorLog){}
+        public void Save(IPropertyBag propertyBag,bool clearDirty,bool saveAllProperties){}
+        public IntPtr Icon {get{return System.IntPtr.Zero;}}
+        public System.Collections.IEnumerator Validate(object projectSystem) {return null;}
         #endregion        
 
         #region Utility Methods for IPersistPropertybag
