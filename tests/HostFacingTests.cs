@@ -53,5 +53,41 @@ namespace CustomLibraries.Tests
         {
             Assert.Empty(LoadAndSave(type, new PropertyBag { ["TextProperty"] = "some value" }));
         }
+
+        [Theory]
+        [InlineData(typeof(Assembler))]
+        [InlineData(typeof(Decoder))]
+        [InlineData(typeof(Disassembler))]
+        public void TextPropertyIsLoadedSavedAndLoadedAgain(Type type)
+        {
+            PropertyBag saved = LoadAndSave(type, new PropertyBag { ["TextProperty"] = "some value" });
+            Assert.Equal("some value", saved["TextProperty"]);
+            Assert.Equal("some value", LoadAndSave(type, saved)["TextProperty"]);
+
+            Assert.Equal("", LoadAndSave(type, new PropertyBag())["TextProperty"]);
+        }
+
+        [Theory]
+        [InlineData(typeof(Assembler))]
+        [InlineData(typeof(Decoder))]
+        [InlineData(typeof(Disassembler))]
+        public void AnyOtherReadFailureComesOutAsApplicationException(Type type)
+        {
+            var component = (IPersistPropertyBag)Create(type);
+            var e = Assert.Throws<ApplicationException>(() => component.Load(new UnreadableBag(), 0));
+            Assert.Equal("bag unreadable", e.Message);
+        }
+
+        class UnreadableBag : IPropertyBag
+        {
+            public void Read(string propName, out object value, int errorLog)
+            {
+                throw new InvalidOperationException("bag unreadable");
+            }
+
+            public void Write(string propName, ref object value)
+            {
+            }
+        }
     }
 }

@@ -84,12 +84,12 @@ namespace CustomLibraries.CustomPipelineComponent
 
         #region IPersistPropertyBag members
         /// <summary>
-        /// Saves under "Namespace" but Load reads "TextProperty", so the value does not round-trip.
+        /// Saves under "TextProperty", the name that Load reads.
         /// </summary>
         public void Save(IPropertyBag propertyBag, bool clearDirty, bool saveAllProperties)
         {
             object val = ((object)(this.textProperty));
-            propertyBag.Write("Namespace", ref val);
+            propertyBag.Write("TextProperty", ref val);
         }
 
         #endregion

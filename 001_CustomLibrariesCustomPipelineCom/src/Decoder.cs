@@ -99,13 +99,12 @@ namespace CustomLibraries.CustomPipelineComponent
 
         #region IPersistPropertyBag members
         /// <summary>
-        /// Writes under "Namespace" while Load reads "TextProperty", so a saved value is not read
-        /// back by Load.
+        /// Writes under "TextProperty", the name that Load reads back.
         /// </summary>
         public void Save(IPropertyBag propertyBag, bool clearDirty, bool saveAllProperties)
         {
             object val = ((object)(this.textProperty));
-            propertyBag.Write("Namespace", ref val);
+            propertyBag.Write("TextProperty", ref val);
         }
 
         #endregion
