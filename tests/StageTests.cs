@@ -44,6 +44,7 @@ namespace CustomLibraries.Tests
 
         [Theory]
         [InlineData(typeof(Disassembler))]
+        [InlineData(typeof(CustomPipelineDisassembler.Disassembler))]
         public void GetNextHandsOnTheDisassembledMessagesInArrivalOrder(Type type)
         {
             var disassembler = (IDisassemblerComponent)Activator.CreateInstance(type);

@@ -104,7 +104,8 @@ namespace CustomLibraries.CustomPipelineDisassembler
 
         public IBaseMessage GetNext(IPipelineContext pContext)
         {
-            throw new Exception("The method or operation is not implemented.");
+            // The oldest queued message for each call; null once the queue is empty.
+            return qOutputMsgs.Count > 0 ? (IBaseMessage)qOutputMsgs.Dequeue() : null;
         }
         #endregion
 
