@@ -133,7 +133,7 @@ namespace CustomLibraries.CustomPipelineComponent
                     }
                 }
             }
-            catch (Exception e) //We should not wrap exceptions in a ApplicationException.  You will lose the stack trace information
+            catch (Exception) //We should not wrap exceptions in a ApplicationException.  You will lose the stack trace information
             {
                 Trace.WriteLine("Pipeline Assemble Stage Exception");
                 throw;

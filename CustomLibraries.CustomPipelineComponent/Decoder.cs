@@ -26,7 +26,6 @@ namespace CustomLibraries.CustomPipelineComponent
         /// across concurrent calls.
         /// </summary>
         IBaseMessagePart msgPart = null;
-        System.Collections.Queue qOutputMsgs = new System.Collections.Queue();
         private String textProperty = String.Empty;
 
         #region IBaseComponent Members
@@ -140,7 +139,7 @@ namespace CustomLibraries.CustomPipelineComponent
 
             }
 
-            catch (Exception e)
+            catch (Exception)
             {
                 throw;
             }

@@ -130,7 +130,7 @@ namespace CustomLibraries.CustomPipelineComponent
 
             }
 
-            catch (Exception e)
+            catch (Exception)
             {
                 Trace.WriteLine("Pipeline Disassemble Stage Exception");
                 throw;

@@ -20,10 +20,6 @@ namespace CustomLibraries.CustomPipelineComponent
 	{
 		//Message Part
 		IBaseMessagePart msgPart = null;
-        /// <summary>
-        /// Declared but never used by this component.
-        /// </summary>
-        System.Collections.Queue qOutputMsgs = new System.Collections.Queue();
 
 		#region IBaseComponent Members
 
@@ -115,7 +111,7 @@ namespace CustomLibraries.CustomPipelineComponent
 
 			}
 
-			catch (Exception e)
+			catch (Exception)
 			{
 				throw;
 			}
