@@ -102,7 +102,7 @@ namespace CustomLibraries.CustomPipelineComponent
         /// </summary>
         public void Save(IPropertyBag propertyBag, bool clearDirty, bool saveAllProperties)
         {
-            object val = ((object)(this.textProperty));
+            object val = this.textProperty;
             propertyBag.Write("TextProperty", ref val);
         }
 

@@ -81,7 +81,7 @@ namespace CustomLibraries.CustomPipelineComponent
         /// </summary>
         public void Save(IPropertyBag propertyBag, bool clearDirty, bool saveAllProperties)
         {
-            object val = ((object)(this.textProperty));
+            object val = this.textProperty;
             propertyBag.Write("TextProperty", ref val);
         }
 
@@ -160,8 +160,7 @@ namespace CustomLibraries.CustomPipelineComponent
         {
             if (qOutputMsgs.Count > 0)
             {
-                IBaseMessage outMsg = (IBaseMessage)qOutputMsgs.Dequeue();
-                return outMsg;
+                return (IBaseMessage)qOutputMsgs.Dequeue();
             }
             else
                 return null;

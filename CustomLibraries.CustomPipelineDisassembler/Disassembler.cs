@@ -132,9 +132,7 @@ namespace CustomLibraries.CustomPipelineDisassembler
 
             // In ASCII decoding, any byte above 127 comes out as '?', so non-ASCII content does
             // not survive the round trip.
-            string strEDIMessage = System.Text.ASCIIEncoding.ASCII.GetString(byteArrayX);
-             
-            return strEDIMessage;        
+            return System.Text.ASCIIEncoding.ASCII.GetString(byteArrayX);
         }
         #endregion
 
@@ -156,7 +154,7 @@ namespace CustomLibraries.CustomPipelineDisassembler
         {
             // This stays null when the bag has no value or rejects the name with an
             // ArgumentException.
-            object val = (object)null;
+            object val = null;
 
             try
             {
