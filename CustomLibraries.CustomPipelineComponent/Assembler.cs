@@ -14,8 +14,8 @@ namespace CustomLibraries.CustomPipelineComponent
 	/// <summary>
 	/// Shares its COM class id with Disassembler, and GetClassID below returns that same id.
 	/// </summary>
-	[ComponentCategory("9d0e4100-4cce-4536-83fa-4a5040674ad6")]
-	[ComponentCategory("9d0e4105-4cce-4536-83fa-4a5040674ad6")]
+	[ComponentCategory(CategoryTypes.CATID_PipelineComponent)]
+	[ComponentCategory(CategoryTypes.CATID_DisassemblingParser)]
     [System.Runtime.InteropServices.Guid("25984614-BCFD-4c47-82FC-4A2300B76438")]
 
     public class Assembler: Microsoft.BizTalk.Component.Interop.IBaseComponent, Microsoft.BizTalk.Component.Interop.IPersistPropertyBag, Microsoft.BizTalk.Component.Interop.IComponentUI, Microsoft.BizTalk.Component.Interop.IAssemblerComponent

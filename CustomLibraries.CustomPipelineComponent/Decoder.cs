@@ -15,7 +15,7 @@ namespace CustomLibraries.CustomPipelineComponent
 	/// COM class id.
 	/// </summary>
 	[ComponentCategory("9d0e4103-4cce-4536-83fa-4a5040674ad6")]
-    [ComponentCategory("9d0e4100-4cce-4536-83fa-4a5040674ad6")]
+    [ComponentCategory(CategoryTypes.CATID_PipelineComponent)]
     [System.Runtime.InteropServices.Guid("25984614-BCFD-4c47-82FC-4A2300B76410")]
 
     public class Decoder:IBaseComponent,IPersistPropertyBag,IComponentUI,Microsoft.BizTalk.Component.Interop.IComponent

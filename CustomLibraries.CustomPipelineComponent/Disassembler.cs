@@ -15,8 +15,8 @@ namespace CustomLibraries.CustomPipelineComponent
 	/// Disassembler registered with two component categories; its COM class id below is also used
 	/// by Assembler.
 	/// </summary>
-	[ComponentCategory("9d0e4100-4cce-4536-83fa-4a5040674ad6")]
-	[ComponentCategory("9d0e4105-4cce-4536-83fa-4a5040674ad6")]
+	[ComponentCategory(CategoryTypes.CATID_PipelineComponent)]
+	[ComponentCategory(CategoryTypes.CATID_DisassemblingParser)]
     [System.Runtime.InteropServices.Guid("25984614-BCFD-4c47-82FC-4A2300B76438")]
 
     public class Disassembler :IBaseComponent,IPersistPropertyBag,IComponentUI,IDisassemblerComponent

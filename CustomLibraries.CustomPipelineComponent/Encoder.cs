@@ -12,7 +12,7 @@ namespace CustomLibraries.CustomPipelineComponent
 	/// <summary>
 	/// Encoder registered with two component categories; the GUID below is its COM class id.
 	/// </summary>
-	[ComponentCategory("9d0e4100-4cce-4536-83fa-4a5040674ad6")]
+	[ComponentCategory(CategoryTypes.CATID_PipelineComponent)]
 	[ComponentCategory("9d0e4108-4cce-4536-83fa-4a5040674ad6")]
     [System.Runtime.InteropServices.Guid("25984614-BCFD-4c47-82FC-4A2300B76411")]
 	
