@@ -103,7 +103,7 @@ namespace CustomLibraries.CustomPipelineComponent
 
         #endregion
 
-        #region IComponent members
+        #region IDisassemblerComponent members
         /// <summary>
         /// Produces exactly one output message per call: the input message with an empty body and
         /// two promoted context properties, queued for GetNext.

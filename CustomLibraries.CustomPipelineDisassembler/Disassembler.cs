@@ -37,7 +37,7 @@ namespace CustomLibraries.CustomPipelineDisassembler
 
         #region IDisassemblerComponent implementation
         /// <summary>
-        /// Diassemble method is being called by Pipeline run time. It replaces the body of the
+        /// Disassemble method is being called by Pipeline run time. It replaces the body of the
         /// incoming message, promotes the routing properties and queues the message.
         /// </summary>
         /// <param name="pContext"></param>
@@ -109,7 +109,7 @@ namespace CustomLibraries.CustomPipelineDisassembler
         }
         #endregion
 
-        #region Utilituy Methods
+        #region Utility Methods
         // Converts string to byte array with ASCII encoding
         private byte[] ConvertToByteArray(string strInput)
         {
